@@ -57,7 +57,7 @@ namespace VelocimetrADV
                 // First list positions rise with i, from (0, 0) to (35.38, 58.87).
                 ADVState tmp = new ADVState(Convert.ToDecimal(i*1.22), Convert.ToDecimal(i*2.03), Convert.ToDecimal(23.56));
               
-                // Second list counts down from 100 - i, from (122, 203) to (86.62, 143.87).
+                // Second list counts down from 100 - i, from (122, 203) to (86.62, 144.13).
                 ADVState tmp2 = new ADVState(Convert.ToDecimal((100 - i) * 1.22), Convert.ToDecimal((100 - i) * 2.03), Convert.ToDecimal(13.56));
                 
                 for(int j =0;j<100;j++)
