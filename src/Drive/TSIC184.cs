@@ -179,9 +179,14 @@ namespace VelocimetrADV.Drive
             controller = parentController;
         }
 
+        /// <summary>
+        /// A bus that no longer answers (at exit the port may be closed first) is ignored here:
+        /// an exception from a finalizer ends the program.
+        /// </summary>
         ~TSIC184()
         {
-            this.Disable();
+            try { this.Disable(); }
+            catch (System.IO.IOException) { }
         }
 
         /// <summary>
@@ -198,9 +203,9 @@ namespace VelocimetrADV.Drive
         }
 
         /// <summary>
-        /// Reads registerStop registers from registerStart into valuesGetStatus, then decodes the
-        /// whole buffer as the status struct. If the lock is not taken within 2 s, nothing is read
-        /// and the previously cached record is returned.
+        /// Reads registerStop registers from registerStart into their own places of valuesGetStatus,
+        /// then decodes the whole buffer as the status struct. If the lock is not taken within 2 s,
+        /// or the read fails, nothing changes and the previously cached record is returned.
         /// </summary>
         public TSIC184statusType GetStatusRecord(ushort registerStart, ushort registerStop)
         {
@@ -208,7 +213,9 @@ namespace VelocimetrADV.Drive
             {
                 try
                 {
-                    controller.Modbus.SendFc3((byte)modbusDeviceNO, registerStart, registerStop, ref valuesGetStatus, true); // sprzezenie w mainowym watku
+                    short[] registers = new short[registerStop];
+                    if (controller.Modbus.SendFc3((byte)modbusDeviceNO, registerStart, registerStop, ref registers, true)) // sprzezenie w mainowym watku
+                        Array.Copy(registers, 0, valuesGetStatus, registerStart, registerStop);
                     _TSIC184status = ReadStruct<TSIC184statusType>(valuesGetStatus);
                 }
                 finally
@@ -1175,7 +1182,8 @@ namespace VelocimetrADV.Drive
         /// </summary>
         ~TDrive()
         {
-            TSIC184_API.Disable();
+            try { TSIC184_API.Disable(); }
+            catch (System.IO.IOException) { }
         }
 
         #region GETAND_SET 
