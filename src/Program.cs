@@ -10,6 +10,8 @@ namespace VelocimetrADV
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // A failed action (a wrong password, a silent bus) is shown and the window stays, as on .NET.
+            Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { MessageBox.Show(e.Exception.Message); };
             Application.Run(new MainForm());
         }
     }

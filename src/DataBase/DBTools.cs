@@ -102,7 +102,6 @@ namespace VelocimetrADV.DataBase
         {
 
 
-            string connectString = " ";
             SqlConnection _sqlConnection = new SqlConnection(connectString);
             _sqlConnection.Open();
 
@@ -202,14 +201,14 @@ namespace VelocimetrADV.DataBase
             // differ only in the window title.
             if (newDataBase)
             {
-                dialog.Title = "Parametry dostępu do bazy danych";
-                dialog.Text = "Parametry dostępu do bazy danych";
+                dialog.Title = "Parametry dostępu do bazy danych - Tworzenie nowej bazy";
+                dialog.Text = "Parametry dostępu do bazy danych - Tworzenie nowej bazy";
                 dialog.ConnectionString = "data source=" + SystemInformation.ComputerName + ";initial catalog=master;" + @"integrated security=false;User ID=sa;Password=;MultipleActiveResultSets=True;";
             }
             else
             {
-                dialog.Title = "Parametry dostępu do bazy danych - Tworzenie nowej bazy";
-                dialog.Text = "Parametry dostępu do bazy danych - Tworzenie nowej bazy";
+                dialog.Title = "Parametry dostępu do bazy danych";
+                dialog.Text = "Parametry dostępu do bazy danych";
                 dialog.ConnectionString = "data source=" + SystemInformation.ComputerName + ";initial catalog=master;" + @"integrated security=false;User ID=sa;Password=;MultipleActiveResultSets=True;";
             }
 

@@ -1,4 +1,6 @@
+using System;
 using System.Configuration;
+using System.IO;
 using VelocimetrADV.DataBase;
 using Xunit;
 
@@ -29,6 +31,29 @@ namespace VelocimetrADV.Tests
             Assert.Same(first, tools.MyDataSet);
             tools.MyDataSet = null;
             Assert.NotSame(first, tools.MyDataSet);
+        }
+
+        [Fact]
+        public void CreateDataBaseOpensTheConfiguredDatabase()
+        {
+            DBTools.Instance.CreateDataBase();
+            Assert.True(File.Exists(Path.Combine(Environment.GetEnvironmentVariable("SQLSERVER_DATA"), "VelocimetrADV2.sqlite")));
+        }
+
+        [Fact]
+        public void SaveConnectStringAddsTheContainerEntryOrOverwritesIt()
+        {
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            string original = config.ConnectionStrings.ConnectionStrings["VelocimetrADVContainer"].ConnectionString;
+            config.ConnectionStrings.ConnectionStrings.Remove("VelocimetrADVContainer");
+            config.Save(ConfigurationSaveMode.Modified);
+
+            foreach (string connectString in new[] { "data source=serwer;initial catalog=pomiary", original })
+            {
+                Assert.True(DBTools.Instance.SaveConnectString(connectString));
+                config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                Assert.Equal(connectString, config.ConnectionStrings.ConnectionStrings["VelocimetrADVContainer"].ConnectionString);
+            }
         }
     }
 }
