@@ -156,12 +156,12 @@ class Connection(socketserver.BaseRequestHandler):
 
     def batch(self, text):
         print("batch: " + text, flush=True)
-        cursor = self.database.cursor()
+        cursor, text = self.database.cursor(), SYS_TABLES.sub(TABLE_LIST, text)
         try:
             try:
-                cursor.execute(SYS_TABLES.sub(TABLE_LIST, text))
+                cursor.execute(text)
             except sqlite3.Warning:   # more than one statement: they give no rows
-                cursor.executescript(SYS_TABLES.sub(TABLE_LIST, text))
+                cursor.executescript(text)
             return result(cursor)
         except sqlite3.Error as e:
             return error(50000, str(e))

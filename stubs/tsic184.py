@@ -87,15 +87,16 @@ class Drive:
             else:
                 self.position += step if speed > 0 else -step
         actual = round(self.position)
-        running = actual != target and speed != 0
+        if actual == target:
+            speed = 0
         self.set_u32(XACT, actual)
         self.set_u32(XMOVE, target)
-        self.set_u32(VACT, speed if running else 0)
+        self.set_u32(VACT, speed)
         self.reg[MOTOR_IS_GET_HOME] = 4 if self.homed else 0
         self.reg[MOTOR_IS_GET_POS] = 2 if not self.homed else (0 if actual != target else 4)
         self.set_float(REAL_XACT, actual / STEPS_PER_REVOLUTION)
         self.set_float(REAL_XMOVE, target / STEPS_PER_REVOLUTION)
-        self.set_float(REAL_VACT, (speed if running else 0) / STEPS_PER_REVOLUTION)
+        self.set_float(REAL_VACT, speed / STEPS_PER_REVOLUTION)
         self.set_float(REAL_MOTOR_HOME, 1.0 if self.homed else 0.0)
 
     def read_registers(self, start, count):
