@@ -71,7 +71,7 @@ namespace VelocimetrADV
 
         public void _Paint(object sender, PaintEventArgs e)
         {
-            // Font and brush are created on every paint and not disposed here.
+            // Font and brush are created on every paint and disposed at its end.
             Font dimFont = new Font("Arial", 8);
             Point origin = new Point(5, 5);
             SolidBrush brush = new SolidBrush(Color.Black);
@@ -79,6 +79,8 @@ namespace VelocimetrADV
             // Label sits 20 px left of the outline's right edge and 20 px below its bottom.
             Point rightBottom = new Point(Width_PIX-20, Height_PIX+20);
             e.Graphics.DrawString("(X=" + widthText + ",Y=" + heightText + ")mm", dimFont, brush, rightBottom);
+            dimFont.Dispose();
+            brush.Dispose();
         }
     }
 }

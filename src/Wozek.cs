@@ -155,6 +155,17 @@ namespace VelocimetrADV
             get { return selectedByDBClick; }
             set { selectedByDBClick = value; }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            // The pens exist only when the panel was made with a name.
+            if (disposing && blackPen != null)
+            {
+                blackPen.Dispose();
+                redPen.Dispose();
+            }
+            base.Dispose(disposing);
+        }
         
     }
 }

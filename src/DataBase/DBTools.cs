@@ -17,7 +17,7 @@ namespace VelocimetrADV.DataBase
         /// <summary>
         /// Pattern for constructing on the fly SQL Connection strings to DBServer
         /// </summary>
-        const String CONNECTIONSTRING_TEMPLATE = @"metadata=res://*/DataBase.DataBaseModel.csdl|res://*/DataBase.DataBaseModel.ssdl|res://*/DataBase.DataBaseModel.msl;provider=System.Data.SqlClient;provider connection string=&quot;data source=<servername>;initial catalog=<databasename>;integrated security=false;User ID=<user>;Password=<password>;MultipleActiveResultSets=True;App=EntityFramework&quot;";
+        const String CONNECTIONSTRING_TEMPLATE = @"metadata=res://*/DataBase.DataBaseModel.csdl|res://*/DataBase.DataBaseModel.ssdl|res://*/DataBase.DataBaseModel.msl;provider=System.Data.SqlClient;provider connection string=""data source=<servername>;initial catalog=<databasename>;integrated security=false;User ID=<user>;Password=<password>;MultipleActiveResultSets=True;App=EntityFramework""";
 
         /// <summary>
         /// Dataset from database. Store the data for next usage.
@@ -159,7 +159,7 @@ namespace VelocimetrADV.DataBase
         /// </summary>
         public string ConnectionString { get { UpdateConnectionString(); return _connectionString; } set { _connectionString = value; } }
         /// <summary>
-        /// An empty server or database name leaves its placeholder in the result. With the defaults
+        /// An empty server, database or user name leaves its placeholder in the result. With the defaults
         /// the inner part reads "data source=(local);initial catalog=VelocimetrADV;User ID=sa;...".
         /// </summary>
         private void UpdateConnectionString()
@@ -169,9 +169,9 @@ namespace VelocimetrADV.DataBase
                 connectionString = connectionString.Replace("<servername>", _serverName);
             if (!string.IsNullOrEmpty(_databaseName))
                 connectionString = connectionString.Replace("<databasename>", _databaseName);
-            if (!string.IsNullOrEmpty(_databaseName))
+            if (!string.IsNullOrEmpty(_user))
                 connectionString = connectionString.Replace("<user>", _user);
-            if (!string.IsNullOrEmpty(_databaseName))
+            if (_password != null)
                 connectionString = connectionString.Replace("<password>", _password);
             _connectionString = connectionString;
         }

@@ -49,6 +49,9 @@ namespace VelocimetrADV.Drive
         }
 
         private List<TDrive> drives = new List<TDrive>();
+        // Held by a rescan and by each poll of the loop, so the loop never polls a list or a bus
+        // that InitModbus is replacing.
+        private readonly object drives_padlock = new object();
        
         public DriveController()
         {
@@ -74,7 +77,7 @@ namespace VelocimetrADV.Drive
                 dr.Controller_TSIC184.Stop();
             }
 
-            lock (drives)
+            lock (drives_padlock)
             {
                 try
                 {
@@ -210,13 +213,15 @@ namespace VelocimetrADV.Drive
                 Thread.Sleep(150);
                 if (stopThread) return;
                 // Polls one drive per cycle, at index puls.
-                if (drives.Count > puls)
-                    drives[puls].GetStatusRecord(6, 20);
+                lock (drives_padlock)
+                    if (drives.Count > puls)
+                        drives[puls].GetStatusRecord(6, 20);
 
                 Thread.Sleep(150);
 
-                // The loop parks only when no drives are counted, for example during InitModbus.
-                waitThread = pulsModulo == 0;
+                // The loop parks after SuspedThread, or when no drives are counted, for example
+                // during InitModbus.
+                waitThread = waitThread || pulsModulo == 0;
                 if (stopThread) return;
                 if (waitThread || pulsModulo == 0)
                 {

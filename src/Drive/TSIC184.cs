@@ -180,13 +180,13 @@ namespace VelocimetrADV.Drive
         }
 
         /// <summary>
-        /// A bus that no longer answers (at exit the port may be closed first) is ignored here:
-        /// an exception from a finalizer ends the program.
+        /// A bus or lock that no longer answers (at exit the port may be closed first) is ignored
+        /// here: any exception from a finalizer ends the program.
         /// </summary>
         ~TSIC184()
         {
             try { this.Disable(); }
-            catch (System.IO.IOException) { }
+            catch (Exception) { }
         }
 
         /// <summary>
@@ -1183,7 +1183,7 @@ namespace VelocimetrADV.Drive
         ~TDrive()
         {
             try { TSIC184_API.Disable(); }
-            catch (System.IO.IOException) { }
+            catch (Exception) { }
         }
 
         #region GETAND_SET 
@@ -1249,14 +1249,14 @@ namespace VelocimetrADV.Drive
         }
 
         /// <summary>
-        /// Despite the name, this tests the cached MOTOR_IS_GET_HOME field from the last
-        /// GetStatusRecord. Any non-zero value gives true, and no Modbus read is made.
+        /// Tests the cached MOTOR_IS_GET_POS field from the last GetStatusRecord. Any non-zero value
+        /// gives true, and no Modbus read is made.
         /// </summary>
         public bool S_MOTOR_IS_GET_POS
         {
             get
             {
-                if (TSIC184_API.TSIC184status.MOTOR_IS_GET_HOME > 0)
+                if (TSIC184_API.TSIC184status.MOTOR_IS_GET_POS > 0)
                     return true;
                 else
                     return false;

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data.Common;
 using System.IO;
 using VelocimetrADV.DataBase;
 using Xunit;
@@ -18,6 +19,9 @@ namespace VelocimetrADV.Tests
             tools.User = "jan";
             tools.Password = "tajne";
             Assert.Contains("data source=serwer;initial catalog=pomiary;integrated security=false;User ID=jan;Password=tajne;", tools.ConnectionString);
+            DbConnectionStringBuilder entity = new DbConnectionStringBuilder();
+            entity.ConnectionString = tools.ConnectionString;
+            Assert.Equal("data source=serwer;initial catalog=pomiary;integrated security=false;User ID=jan;Password=tajne;MultipleActiveResultSets=True;App=EntityFramework", entity["provider connection string"]);
             tools.ConnectionString = "inny";
             Assert.StartsWith("metadata=res://", tools.ConnectionString);
         }

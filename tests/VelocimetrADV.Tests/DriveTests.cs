@@ -80,6 +80,17 @@ namespace VelocimetrADV.Tests
             Assert.Equal(100, drive.GetPositionMMFromStatus());
             Assert.True(drive.S_MOTOR_IS_GET_POS);
 
+            IC.SuspedThread();
+            Thread.Sleep(700);
+            int parked = IC.Puls;
+            for (int i = 0; i < 14; i++)
+            {
+                Assert.Equal(parked, IC.Puls);
+                Thread.Sleep(50);
+            }
+            IC.StartThread();
+            WaitFor(() => IC.Puls != parked);
+
             IC.Modbus.Close();
             IC.Modbus.Rs485_NR_PORTU = DriveBus.Port + "-brak";
             WaitFor(() => IC.Crc_error);
@@ -173,6 +184,7 @@ namespace VelocimetrADV.Tests
             Assert.Equal(2000, tsic.GetActualSpeedINT());
             Assert.Equal(2000f / 3200, tsic.GetActualSpeedFloat());
             Assert.Equal(0, drive.MOTOR_is_get_pos);
+            WaitFor(() => tsic.TSIC184status.MOTOR_IS_GET_HOME == 4 && !drive.S_MOTOR_IS_GET_POS);
 
             tsic.Stop();
             int stopped = tsic.AktualnaPoyzcja;
