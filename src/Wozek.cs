@@ -28,12 +28,12 @@ namespace VelocimetrADV
             this.TabStop = false;
            
             // With the 24x24 size the probe mark is centred at (12,12).
-            probePosition = new Point((int)Size.Width/2,(int)Size.Height/2);
-            probeRectangle = new Rectangle(probePosition.X - 2, (int)0, (int)2, (int)Size.Height/2);
+            probePosition = new Point(Size.Width/2,Size.Height/2);
+            probeRectangle = new Rectangle(probePosition.X - 2, 0, 2, Size.Height/2);
             blackPen = new Pen(Color.Black, 1);
             redPen = new Pen(Color.Red, 3);
             // Points and size here are in panel pixels; 24 - 2 gives 22.
-            selectRectangle = new Rectangle(2, 2, (int)Size.Width-2, (int)Size.Height-2);
+            selectRectangle = new Rectangle(2, 2, Size.Width-2, Size.Height-2);
             this.Paint += new PaintEventHandler(_Paint);
             this.MouseDoubleClick += new MouseEventHandler(_MouseDoubleClick);
         }

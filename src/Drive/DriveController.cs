@@ -19,7 +19,6 @@ namespace VelocimetrADV.Drive
             {
                 if (destType == typeof(string) && value is DriveController)
                 {
-                    DriveController est = (DriveController)value;
                     // Gives a fixed caption in a property grid instead of the type name.
                     return "Kontroler mechanizmu";
                 }
@@ -139,10 +138,9 @@ namespace VelocimetrADV.Drive
             {
                 try
                 {
-                    int previousCount;
                     // A later start wakes the loop parked in WaitOne. The semaphore's maximum is
                     // 1, so releasing it while already signalled throws SemaphoreFullException.
-                    previousCount = semafor.Release();
+                    int previousCount = semafor.Release();
                     if (previousCount != 0)
                     {
                         MessageBox.Show("Uwaga błędy synchronizacji  wątku komunikacyjnego: Semafor <> 0 (Podwójny WaitOne())");

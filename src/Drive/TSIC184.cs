@@ -40,8 +40,6 @@ namespace VelocimetrADV.Drive
                 if (destType == typeof(string) &&
                    value is TSIC184)
                 {
-                    // Cast the value to an TSIC184 type
-                    TSIC184 TSIC184value = (TSIC184)value;
                     return "TSIC184";
                 }
                 return base.ConvertTo(context, culture,
@@ -309,10 +307,10 @@ namespace VelocimetrADV.Drive
         private void _SingleArrayToShort(float value, ref short[] buffer)
         {
             byte[] tmpArray = BitConverter.GetBytes(value);
-            buffer[0] = (short)tmpArray[0];
-            buffer[0] += (Int16)(((Int16)(tmpArray[1])) << 8);
-            buffer[1] = (short)tmpArray[2];
-            buffer[1] += (Int16)(((Int16)(tmpArray[3])) << 8);
+            buffer[0] = tmpArray[0];
+            buffer[0] += (Int16)(tmpArray[1] << 8);
+            buffer[1] = tmpArray[2];
+            buffer[1] += (Int16)(tmpArray[3] << 8);
         }
 
         /// <summary>
@@ -347,10 +345,10 @@ namespace VelocimetrADV.Drive
         private void _SingleToShortArray(float value, ref short[] buffer)
         {
             byte[] tmpArray = BitConverter.GetBytes(value);
-            buffer[0] = (short)tmpArray[0];
-            buffer[1] = (short)tmpArray[1];
-            buffer[2] = (short)tmpArray[2];
-            buffer[3] = (short)tmpArray[3];
+            buffer[0] = tmpArray[0];
+            buffer[1] = tmpArray[1];
+            buffer[2] = tmpArray[2];
+            buffer[3] = tmpArray[3];
         }
 
         /// <summary>
@@ -407,8 +405,7 @@ namespace VelocimetrADV.Drive
             }
             else
                 return 0;
-            float tmp = _ShortArrayToSingle(buffer2Short);
-            return tmp;
+            return _ShortArrayToSingle(buffer2Short);
         }
 
         /// <summary>
@@ -431,8 +428,7 @@ namespace VelocimetrADV.Drive
             }
             else
                 return 0;
-            float tmp = _ShortArrayToSingle(buffer2Short);
-            return tmp;
+            return _ShortArrayToSingle(buffer2Short);
         }
 
         /// <summary>
@@ -455,8 +451,7 @@ namespace VelocimetrADV.Drive
             }
             else
                 return 0;
-            int tmp = _ShortArrayToInt(buffer2Short);
-            return tmp;
+            return _ShortArrayToInt(buffer2Short);
         }
 
 
@@ -975,7 +970,6 @@ namespace VelocimetrADV.Drive
             {
                 ushort registerStart;
                 short[] buffer2Short;
-                int iTmp;
                 byte byteTmp;
                 if (controller.Threadpadlock2.TryEnterWriteLock(1000))
                 {
@@ -984,8 +978,7 @@ namespace VelocimetrADV.Drive
                         registerStart = (ushort)(_FieldOffset<TSIC184statusType>("MOTOR_IS_GET_HOME") / 2); // bazowanie
                         buffer2Short = new short[2];
                         controller.Modbus.SendFc3((byte)modbusDeviceNO, registerStart, 1, ref buffer2Short, false);
-                        iTmp = _ShortArrayToInt(buffer2Short);
-                        byteTmp = (byte)iTmp;
+                        byteTmp = (byte)_ShortArrayToInt(buffer2Short);
                     }
                     finally
                     {
@@ -994,7 +987,7 @@ namespace VelocimetrADV.Drive
                 }
                 else
                     return 0;
-                return (byte)(byteTmp);
+                return byteTmp;
             }
         }
 
@@ -1118,8 +1111,6 @@ namespace VelocimetrADV.Drive
                 if (destType == typeof(string) &&
                    value is TDrive)
                 {
-                    // Cast the value to an TDrive type
-                    TDrive driveValue = (TDrive)value;
                     return "Napęd";
                 }
                 return base.ConvertTo(context, culture,
