@@ -161,12 +161,12 @@ namespace VelocimetrADV.Drive
         private static DriveController instance = null;
 
         //Singleton
-        private static readonly object createIntanceOfDriveController_padlock = new object();
+        private static readonly object createInstanceOfDriveController_padlock = new object();
         public static DriveController IC
         {
             get
             {
-                lock (createIntanceOfDriveController_padlock)
+                lock (createInstanceOfDriveController_padlock)
                 {
                     if (instance == null)
                     {

@@ -201,19 +201,19 @@ namespace VelocimetrADV.Drive
         }
 
         /// <summary>
-        /// Reads registerStop registers from registerStart into their own places of valuesGetStatus,
+        /// Reads registerCount registers from registerStart into their own places of valuesGetStatus,
         /// then decodes the whole buffer as the status struct. If the lock is not taken within 2 s,
         /// or the read fails, nothing changes and the previously cached record is returned.
         /// </summary>
-        public TSIC184statusType GetStatusRecord(ushort registerStart, ushort registerStop)
+        public TSIC184statusType GetStatusRecord(ushort registerStart, ushort registerCount)
         {
             if (controller.Threadpadlock2.TryEnterWriteLock(2000))
             {
                 try
                 {
-                    short[] registers = new short[registerStop];
-                    if (controller.Modbus.SendFc3((byte)modbusDeviceNO, registerStart, registerStop, ref registers, true)) // sprzezenie w mainowym watku
-                        Array.Copy(registers, 0, valuesGetStatus, registerStart, registerStop);
+                    short[] registers = new short[registerCount];
+                    if (controller.Modbus.SendFc3((byte)modbusDeviceNO, registerStart, registerCount, ref registers, true)) // sprzezenie w mainowym watku
+                        Array.Copy(registers, 0, valuesGetStatus, registerStart, registerCount);
                     _TSIC184status = ReadStruct<TSIC184statusType>(valuesGetStatus);
                 }
                 finally
@@ -623,9 +623,9 @@ namespace VelocimetrADV.Drive
                 {
                     // Per Modbus function 5, 0xFF00 switches a coil on and 0x0000 switches it off.
                     // The drive acts on the coil address, not on the value.
-                    ushort adr2 = 0x1388;
+                    ushort coilAddress = 0x1388;
                     ushort value = 0xFF00;
-                    controller.Modbus.SendFc5((byte)modbusDeviceNO, adr2, value);
+                    controller.Modbus.SendFc5((byte)modbusDeviceNO, coilAddress, value);
                 }
                 finally
                 {
@@ -640,9 +640,9 @@ namespace VelocimetrADV.Drive
             {
                 try
                 {
-                    ushort adr2 = 0x1389;
+                    ushort coilAddress = 0x1389;
                     ushort value = 0xFF00;
-                    controller.Modbus.SendFc5((byte)modbusDeviceNO, adr2, value);
+                    controller.Modbus.SendFc5((byte)modbusDeviceNO, coilAddress, value);
                 }
                 finally
                 {
@@ -657,9 +657,9 @@ namespace VelocimetrADV.Drive
             {
                 try
                 {
-                    ushort adr2 = 0x138A;
+                    ushort coilAddress = 0x138A;
                     ushort value = 0xFF00;
-                    controller.Modbus.SendFc5((byte)modbusDeviceNO, adr2, value);
+                    controller.Modbus.SendFc5((byte)modbusDeviceNO, coilAddress, value);
                 }
                 finally
                 {
@@ -674,9 +674,9 @@ namespace VelocimetrADV.Drive
             {
                 try
                 {
-                    ushort adr2 = 0x138B;
+                    ushort coilAddress = 0x138B;
                     ushort value = 0xFF00;
-                    controller.Modbus.SendFc5((byte)modbusDeviceNO, adr2, value);
+                    controller.Modbus.SendFc5((byte)modbusDeviceNO, coilAddress, value);
                 }
                 finally
                 {
@@ -877,10 +877,10 @@ namespace VelocimetrADV.Drive
                 {
                     try
                     {
-                        ushort adr2 = 0x139D; // OUTPU1
+                        ushort coilAddress = 0x139D; // OUTPU1
                         ushort coilValue = 0x0000;
                         if (value) coilValue = 0xFF00;
-                        controller.Modbus.SendFc5((byte)modbusDeviceNO, adr2, coilValue);
+                        controller.Modbus.SendFc5((byte)modbusDeviceNO, coilAddress, coilValue);
                         out1 = value;
                     }
                     finally
@@ -906,10 +906,10 @@ namespace VelocimetrADV.Drive
                 {
                     try
                     {
-                        ushort adr2 = 0x139E; // OUTPU2
+                        ushort coilAddress = 0x139E; // OUTPU2
                         ushort coilValue = 0x0000;
                         if (value) coilValue = 0xFF00;
-                        controller.Modbus.SendFc5((byte)modbusDeviceNO, adr2, coilValue);
+                        controller.Modbus.SendFc5((byte)modbusDeviceNO, coilAddress, coilValue);
                         out2 = value;
                     }
                     finally
@@ -1367,9 +1367,9 @@ namespace VelocimetrADV.Drive
         {
             return Convert.ToByte(Controller_TSIC184.Wejscia);
         }
-        public void GetStatusRecord(ushort registerStart, ushort registerStop)
+        public void GetStatusRecord(ushort registerStart, ushort registerCount)
         {
-            Controller_TSIC184.GetStatusRecord(registerStart, registerStop);
+            Controller_TSIC184.GetStatusRecord(registerStart, registerCount);
         }
         public override string ToString()
         {

@@ -32,12 +32,12 @@ namespace VelocimetrADV.Modbus
         private static TModbus instance = null;
 
         //Singleton
-        private static readonly object createIntanceOfTModbus_padlock = new object();
+        private static readonly object createInstanceOfTModbus_padlock = new object();
         public static TModbus ICs
         {
             get
             {
-                lock (createIntanceOfTModbus_padlock)
+                lock (createInstanceOfTModbus_padlock)
                 {
                     if (instance == null)
                     {
